@@ -486,6 +486,10 @@ namespace Crosstales.DJ.Provider
                   yield return null;
                }
 
+               // The process has exited; this waits until its last output lines have reached
+               // scanOutputHandler, before the process is disposed.
+               scanProcess.WaitForExit();
+
                if (scanProcess.ExitCode == 0)
                {
                   if (Config.DEBUG)

@@ -1,0 +1,221 @@
+// Stand-in for the Unity engine's UI (UnityEngine.UI) and event system (UnityEngine.EventSystems):
+// Text (a change of text is recorded for EngineHost.TakeChangedTexts), Image, RawImage, Button, Slider, Toggle,
+// InputField, and ExecuteEvents sending submit, click and pointer enter/exit events to a GameObject's
+// handlers. Nothing is drawn; the host may print the changed texts.
+using System;
+using System.Linq;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems
+{
+   public interface IEventSystemHandler { }
+
+   public interface ISubmitHandler : IEventSystemHandler
+   {
+      void OnSubmit(BaseEventData eventData);
+   }
+
+   public interface IPointerClickHandler : IEventSystemHandler
+   {
+      void OnPointerClick(PointerEventData eventData);
+   }
+
+   public interface IPointerEnterHandler : IEventSystemHandler
+   {
+      void OnPointerEnter(PointerEventData eventData);
+   }
+
+   public interface IPointerExitHandler : IEventSystemHandler
+   {
+      void OnPointerExit(PointerEventData eventData);
+   }
+
+   public abstract class UIBehaviour : MonoBehaviour
+   {
+      public virtual bool IsActive() => isActiveAndEnabled;
+   }
+
+   /// <summary>current: the first enabled EventSystem in the scene, or null.</summary>
+   public class EventSystem : UIBehaviour
+   {
+      internal static readonly System.Collections.Generic.List<EventSystem> systems = new System.Collections.Generic.List<EventSystem>();
+
+      public static EventSystem current => systems.FirstOrDefault();
+
+      private void OnEnable() => systems.Add(this);
+
+      private void OnDisable() => systems.Remove(this);
+   }
+
+   public class BaseEventData
+   {
+      public BaseEventData(EventSystem eventSystem) => currentEventSystem = eventSystem;
+
+      public EventSystem currentEventSystem { get; }
+   }
+
+   public class PointerEventData : BaseEventData
+   {
+      public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+   }
+
+   public static class ExecuteEvents
+   {
+      public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+      public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+
+      public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
+
+      public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
+
+      public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+
+      /// <summary>Calls functor on each active and enabled handler T of target; true if there was one.</summary>
+      public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+      {
+         if (target == null) return false;
+         T[] handlers = target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
+         foreach (T handler in handlers)
+         {
+            try { functor(handler, eventData); } catch (Exception ex) { Debug.LogException(ex); }
+         }
+         return handlers.Length > 0;
+      }
+   }
+}
+
+namespace UnityEngine.UI
+{
+   public abstract class Graphic : UIBehaviour
+   {
+      [NonSerialized] private Material instance;
+
+      public virtual Color color { get; set; } = Color.white;
+
+      /// <summary>This graphic's own material.</summary>
+      public virtual Material material { get => instance ??= new Material(); set => instance = value; }
+   }
+
+   public abstract class MaskableGraphic : Graphic { }
+
+   public class Image : MaskableGraphic { }
+
+   public class RawImage : MaskableGraphic
+   {
+      /// <summary>The texture shown.</summary>
+      public Texture2D texture { get; set; }
+   }
+
+   public class Text : MaskableGraphic
+   {
+      private string m_Text = string.Empty;
+
+      /// <summary>A change is recorded for EngineHost.TakeChangedTexts.</summary>
+      public virtual string text
+      {
+         get => m_Text;
+         set
+         {
+            value = value ?? string.Empty;
+            if (m_Text == value) return;
+            m_Text = value;
+            EngineHost.TextChanged(this);
+         }
+      }
+
+      public int fontSize { get; set; } = 14;
+   }
+
+   public class Selectable : UIBehaviour
+   {
+      private Image m_Image;
+
+      public bool interactable { get; set; } = true;
+
+      /// <summary>The target image; unset, the Image on the same GameObject (as the editor assigns it).</summary>
+      public Image image { get => m_Image ?? (m_Image = GetComponent<Image>()); set => m_Image = value; }
+
+      public virtual bool IsInteractable() => interactable;
+   }
+
+   public class Button : Selectable, ISubmitHandler, IPointerClickHandler
+   {
+      public class ButtonClickedEvent : UnityEvent { }
+
+      public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+      public virtual void OnSubmit(BaseEventData eventData) => Press();
+
+      public virtual void OnPointerClick(PointerEventData eventData) => Press();
+
+      private void Press()
+      {
+         if (IsActive() && IsInteractable()) onClick.Invoke();
+      }
+   }
+
+   public class Toggle : Selectable, ISubmitHandler, IPointerClickHandler
+   {
+      public class ToggleEvent : UnityEvent<bool> { }
+
+      private bool m_IsOn = true;
+
+      public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+      /// <summary>A change invokes onValueChanged.</summary>
+      public bool isOn
+      {
+         get => m_IsOn;
+         set
+         {
+            if (m_IsOn == value) return;
+            m_IsOn = value;
+            onValueChanged.Invoke(value);
+         }
+      }
+
+      public virtual void OnSubmit(BaseEventData eventData) => Flip();
+
+      public virtual void OnPointerClick(PointerEventData eventData) => Flip();
+
+      private void Flip()
+      {
+         if (IsActive() && IsInteractable()) isOn = !isOn;
+      }
+   }
+
+   public class Slider : Selectable
+   {
+      public class SliderEvent : UnityEvent<float> { }
+
+      private float m_Value;
+      private float m_MinValue;
+      private float m_MaxValue = 1f;
+
+      public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+      public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
+
+      public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
+
+      /// <summary>Kept within minValue..maxValue; a change invokes onValueChanged.</summary>
+      public float value
+      {
+         get => m_Value;
+         set
+         {
+            float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+            if (m_Value == v) return;
+            m_Value = v;
+            onValueChanged.Invoke(v);
+         }
+      }
+   }
+
+   public class InputField : Selectable
+   {
+      public string text { get; set; } = string.Empty;
+   }
+}

@@ -102,6 +102,7 @@ public static class Program
       else
       {
          RecordProviderPlaylist p = providerObject.AddComponent<RecordProviderPlaylist>();
+         p.URL = string.Empty; // a scene holds an unset string field as empty
          provider = p;
          change = () => p.URL = File.Exists(path) ? Path.GetFullPath(path) : path;
       }

@@ -1,11 +1,36 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
+using UnityEngine;
 
-/// <summary>Temp folders, test data paths and a small file server on 127.0.0.1 for the tests.</summary>
+/// <summary>Temp folders, test data paths, scene building, frames in real time and a small file server on 127.0.0.1 for the tests.</summary>
 public static class TestSupport
 {
+   /// <summary>Adds a component to a new object as a scene does: fields set before it wakes.</summary>
+   public static T Add<T>(Action<T> set = null) where T : Component
+   {
+      GameObject go = new GameObject(typeof(T).Name);
+      go.SetActive(false);
+      T c = go.AddComponent<T>();
+      set?.Invoke(c);
+      go.SetActive(true);
+      return c;
+   }
+
+   /// <summary>Runs frames until done, in real time too (threads, processes and the file watcher need it).</summary>
+   public static bool Until(Func<bool> done, int ms = 10000)
+   {
+      Stopwatch sw = Stopwatch.StartNew();
+      while (!done() && sw.ElapsedMilliseconds < ms)
+      {
+         EngineHost.Step();
+         Thread.Sleep(2);
+      }
+      return done();
+   }
+
    /// <summary>A new empty folder under the system's temp folder.</summary>
    public static string NewTempDir()
    {
@@ -39,7 +64,7 @@ public static class TestSupport
          this.root = root;
          for (int attempt = 0; ; attempt++)
          {
-            int port = 20000 + Random.Shared.Next(20000);
+            int port = 20000 + System.Random.Shared.Next(20000);
             Url = $"http://127.0.0.1:{port}/";
             listener.Prefixes.Clear();
             listener.Prefixes.Add(Url);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 using Crosstales.Common.Util;
 using Crosstales.DJ;
 using Crosstales.DJ.Demo;
@@ -27,8 +25,6 @@ public class GuiTests
       persistent = TestSupport.UseNewPersistentDataPath();
       CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
    }
-
-   private static T Add<T>(Action<T> set = null) where T : Component => ToolTests.Add(set);
 
    private static Text text(string name) => new GameObject(name).AddComponent<Text>();
 
@@ -60,18 +56,6 @@ public class GuiTests
       return answer;
    }
 
-   /// <summary>Runs frames until done, in real time too (the folder scan runs on a thread).</summary>
-   private static bool until(Func<bool> done)
-   {
-      Stopwatch sw = Stopwatch.StartNew();
-      while (!done() && sw.ElapsedMilliseconds < 10000)
-      {
-         EngineHost.Step();
-         Thread.Sleep(2);
-      }
-      return done();
-   }
-
    [Fact]
    public void GUIMain_SceneButtonsAndFullscreenToggle()
    {
@@ -81,7 +65,7 @@ public class GuiTests
       Screen.fullScreen = false;
       Toggle toggle = new GameObject("Toggle").AddComponent<Toggle>();
       toggle.isOn = true;
-      GUIMain main = Add<GUIMain>(g => { g.FullscreenToogle = toggle; g.IndexPreviousScene = 0; g.IndexNextScene = 3; });
+      GUIMain main = TestSupport.Add<GUIMain>(g => { g.FullscreenToogle = toggle; g.IndexPreviousScene = 0; g.IndexNextScene = 3; });
       EngineHost.Step();
       Assert.False(toggle.isOn);
 
@@ -97,7 +81,7 @@ public class GuiTests
       Assert.True(next);
       Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
 
-      Add<GUIMain>(g => g.IndexPreviousScene = 0).PreviousScene();
+      TestSupport.Add<GUIMain>(g => g.IndexPreviousScene = 0).PreviousScene();
       EngineHost.RunFor(Constants.INVOKE_DELAY + 0.05f);
       Assert.True(previous);
       Assert.Equal("Previous", SceneManager.GetActiveScene().name);
@@ -106,10 +90,10 @@ public class GuiTests
    [Fact]
    public void PlayerScene_GuiFilledFromEvents_KeysPressButtons_TracksAndStatisticsShown()
    {
-      RecordProviderFile provider = Add<RecordProviderFile>(p => p.Files = new List<string> { TestSupport.Data("gui_two.mp3"), TestSupport.Data("gui_one.mp3") });
-      RecordSet set = Add<RecordSet>(s => s.RecordProviders = new BaseRecordProvider[] { provider });
-      Turntable deck = Add<Turntable>();
-      SimplePlayer player = Add<SimplePlayer>(p => { p.Set = set; p.Turntable = deck; });
+      RecordProviderFile provider = TestSupport.Add<RecordProviderFile>(p => p.Files = new List<string> { TestSupport.Data("gui_two.mp3"), TestSupport.Data("gui_one.mp3") });
+      RecordSet set = TestSupport.Add<RecordSet>(s => s.RecordProviders = new BaseRecordProvider[] { provider });
+      Turntable deck = TestSupport.Add<Turntable>();
+      SimplePlayer player = TestSupport.Add<SimplePlayer>(p => { p.Set = set; p.Turntable = deck; });
       Button play = button("Play", player.Play), stop = button("Stop", player.Stop), pause = button("Pause", player.Pause);
       Button next = button("Next", player.Next), previous = button("Previous", player.Previous);
       Image image = new GameObject("Main").AddComponent<Image>();
@@ -117,14 +101,14 @@ public class GuiTests
       Slider slider = new GameObject("Slider").AddComponent<Slider>();
       Text tagDesc = text("TagDesc"), tag = text("Tag"), deckArea = text("Deck"), playlist = text("Playlist"), tracks = text("Tracks"), error = text("Error");
       Text total = text("Total"), time = text("Time");
-      GUIPlayRecord gui = Add<GUIPlayRecord>(g =>
+      GUIPlayRecord gui = TestSupport.Add<GUIPlayRecord>(g =>
       {
          g.Player = player; g.PlayButton = play; g.StopButton = stop; g.PauseButton = pause; g.NextButton = next; g.PreviousButton = previous;
          g.MainImage = image; g.Position = slider; g.TagAreaDesc = tagDesc; g.TagArea = tag; g.TurntableArea = deckArea; g.PlaylistArea = playlist; g.ErrorText = error;
       });
-      Add<GUITracks>(g => { g.Player = player; g.TracksText = tracks; });
-      Add<KeyboardController>(k => { k.ButtonPlay = play; k.ButtonStop = stop; k.ButtonPause = pause; k.ButtonNext = next; k.ButtonPrevious = previous; });
-      Add<GUIMain>(g => { g.TotalRecords = total; g.ElapsedTotalTime = time; });
+      TestSupport.Add<GUITracks>(g => { g.Player = player; g.TracksText = tracks; });
+      TestSupport.Add<KeyboardController>(k => { k.ButtonPlay = play; k.ButtonStop = stop; k.ButtonPause = pause; k.ButtonNext = next; k.ButtonPrevious = previous; });
+      TestSupport.Add<GUIMain>(g => { g.TotalRecords = total; g.ElapsedTotalTime = time; });
       Assert.False(play.interactable || next.interactable || previous.interactable);
       Assert.False(stop.gameObject.activeSelf);
       Assert.Equal(Constants.TEXT_STOPPED, tagDesc.text);
@@ -171,11 +155,11 @@ public class GuiTests
    [Fact]
    public void GUIPlaySingleFile_ShowsErrorThenPlaysTheFile()
    {
-      Turntable deck = Add<Turntable>();
+      Turntable deck = TestSupport.Add<Turntable>();
       Button play = button("Play", deck.Play), stop = button("Stop", deck.Stop);
       Slider slider = new GameObject("Slider").AddComponent<Slider>();
       Text tagDesc = text("TagDesc"), tag = text("Tag"), error = text("Error");
-      GUIPlaySingleFile gui = Add<GUIPlaySingleFile>(g => { g.Player = deck; g.PlayButton = play; g.StopButton = stop; g.Position = slider; g.TagAreaDesc = tagDesc; g.TagArea = tag; g.ErrorText = error; });
+      GUIPlaySingleFile gui = TestSupport.Add<GUIPlaySingleFile>(g => { g.Player = deck; g.PlayButton = play; g.StopButton = stop; g.Position = slider; g.TagAreaDesc = tagDesc; g.TagArea = tag; g.ErrorText = error; });
       Assert.True(play.interactable);
 
       gui.SetFilepath(Path.Combine(TestSupport.NewTempDir(), "gui_missing.mp3"));
@@ -201,12 +185,12 @@ public class GuiTests
    {
       string dir = TestSupport.NewTempDir(), errors = Path.Combine(dir, "errors.txt");
       string missing = Path.Combine(dir, "gui_missing.mp3");
-      RecordProviderFile provider = Add<RecordProviderFile>(p => p.Files = new List<string> { TestSupport.Data("gui_one.mp3"), missing });
-      RecordSet set = Add<RecordSet>(s => s.RecordProviders = new BaseRecordProvider[] { provider });
-      Turntable deck = Add<Turntable>();
+      RecordProviderFile provider = TestSupport.Add<RecordProviderFile>(p => p.Files = new List<string> { TestSupport.Data("gui_one.mp3"), missing });
+      RecordSet set = TestSupport.Add<RecordSet>(s => s.RecordProviders = new BaseRecordProvider[] { provider });
+      Turntable deck = TestSupport.Add<Turntable>();
       List<string> started = new List<string>();
       deck.OnAudioStart += r => started.Add(r.FilePath);
-      Add<TestAllRecords>(t => { t.Codec = Constants.DEFAULT_CODEC_MP3_WINDOWS; t.Player = deck; t.Set = set; t.ErrorFilePath = errors; });
+      TestSupport.Add<TestAllRecords>(t => { t.Codec = Constants.DEFAULT_CODEC_MP3_WINDOWS; t.Player = deck; t.Set = set; t.ErrorFilePath = errors; });
 
       EngineHost.RunFor(12f);
 
@@ -223,23 +207,23 @@ public class GuiTests
       string dir1 = TestSupport.NewTempDir(), dir2 = TestSupport.NewTempDir();
       File.Copy(TestSupport.Data("gui_one.mp3"), Path.Combine(dir1, "gui_one.mp3"));
       File.Copy(TestSupport.Data("gui_two.mp3"), Path.Combine(dir2, "gui_two.mp3"));
-      RecordProviderPath provider = Add<RecordProviderPath>(p => { p.uid = "gui"; p.Path = dir1; });
+      RecordProviderPath provider = TestSupport.Add<RecordProviderPath>(p => { p.uid = "gui"; p.Path = dir1; });
       Button b = button("Button");
       b.image.color = new Color(0f, 1f, 0f, 1f);
       Text label = text("Label");
       InputField path = field();
-      RecordProviderController ctrl = Add<RecordProviderController>(c => { c.Provider = provider; c.Button = b; c.ButtonText = label; c.Path = path; });
+      RecordProviderController ctrl = TestSupport.Add<RecordProviderController>(c => { c.Provider = provider; c.Button = b; c.ButtonText = label; c.Path = path; });
       EngineHost.Step();
       Assert.False(b.interactable);
       Assert.StartsWith(dir1, label.text);
       Assert.False(path.gameObject.activeSelf);
-      Assert.True(until(() => b.interactable));
+      Assert.True(TestSupport.Until(() => b.interactable));
       Assert.Single(provider.Records);
 
       ctrl.SetPath(dir2);
       Assert.False(b.interactable || path.interactable);
       Assert.NotEqual(new Color(0f, 1f, 0f, 1f), b.image.color);
-      Assert.True(until(() => b.interactable && path.interactable));
+      Assert.True(TestSupport.Until(() => b.interactable && path.interactable));
       Assert.Equal(new Color(0f, 1f, 0f, 1f), b.image.color);
       Assert.Equal(Color.white, path.image.color);
       Assert.Equal("Gui Two", provider.Records[0].Title);
@@ -247,7 +231,7 @@ public class GuiTests
       choose(dir1, ctrl.SelectPath);
       Assert.StartsWith(dir1, label.text);
       Assert.False(b.interactable);
-      Assert.True(until(() => b.interactable));
+      Assert.True(TestSupport.Until(() => b.interactable));
       Assert.Equal("Gui One", provider.Records[0].Title);
 
       string db = Path.Combine(persistent, "saved.djdb");
@@ -255,7 +239,7 @@ public class GuiTests
       provider.Records.Clear();
       choose("", ctrl.SelectDB);
       choose(db, ctrl.SelectDB);
-      Assert.True(until(() => provider.Records.Count == 1));
+      Assert.True(TestSupport.Until(() => provider.Records.Count == 1));
       Assert.Equal("Gui One", provider.Records[0].Title);
    }
 
@@ -266,11 +250,11 @@ public class GuiTests
       string m3u = Path.Combine(dir, "gui.m3u"), pls = Path.Combine(dir, "gui.pls");
       File.WriteAllText(m3u, "#EXTM3U\n#EXTINF:2,gui_one\n" + TestSupport.Data("gui_one.mp3") + "\n");
       File.WriteAllText(pls, "[playlist]\nFile1=" + TestSupport.Data("gui_two.mp3") + "\nTitle1=gui_two\nLength1=2\nNumberOfEntries=1\nVersion=2\n");
-      RecordProviderPlaylist provider = Add<RecordProviderPlaylist>(p => { p.uid = "gui"; p.URL = "file://" + m3u; p.UseDatabase = false; });
+      RecordProviderPlaylist provider = TestSupport.Add<RecordProviderPlaylist>(p => { p.uid = "gui"; p.URL = "file://" + m3u; p.UseDatabase = false; });
       Button b = button("Button");
       Text label = text("Label");
       InputField url = field();
-      RecordProviderControllerPlaylist ctrl = Add<RecordProviderControllerPlaylist>(c => { c.Provider = provider; c.Button = b; c.ButtonText = label; c.Url = url; });
+      RecordProviderControllerPlaylist ctrl = TestSupport.Add<RecordProviderControllerPlaylist>(c => { c.Provider = provider; c.Button = b; c.ButtonText = label; c.Url = url; });
       EngineHost.Step();
       Assert.False(b.interactable);
       Assert.Equal("file://" + m3u, label.text);

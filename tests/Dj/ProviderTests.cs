@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Crosstales.Common.Util;
 using Crosstales.DJ.Model.Enum;
 using Crosstales.DJ.Provider;
@@ -25,30 +23,13 @@ public class ProviderTests
       dir = TestSupport.NewTempDir();
    }
 
-   /// <summary>Adds a provider on an inactive object, sets its fields, counts its events, then activates it.</summary>
-   private T add<T>(Action<T> setup) where T : BaseRecordProvider
+   /// <summary>Adds a provider as a scene does and counts its events.</summary>
+   private T add<T>(Action<T> setup) where T : BaseRecordProvider => TestSupport.Add<T>(comp =>
    {
-      GameObject go = new GameObject(typeof(T).Name);
-      go.SetActive(false);
-      T comp = go.AddComponent<T>();
       setup(comp);
       comp.OnRecordsChange += () => changes++;
       comp.OnErrorProvider += info => errors.Add(info);
-      go.SetActive(true);
-      return comp;
-   }
-
-   /// <summary>Runs frames until done (threads, processes and the file watcher need real time).</summary>
-   private static bool until(Func<bool> done, int ms = 10000)
-   {
-      var sw = Stopwatch.StartNew();
-      while (!done() && sw.ElapsedMilliseconds < ms)
-      {
-         EngineHost.Step();
-         Thread.Sleep(2);
-      }
-      return done();
-   }
+   });
 
    private string file(string rel, string data = "rec_plain.mp3")
    {
@@ -88,14 +69,14 @@ public class ProviderTests
       // Format NONE lists every file ("*"); records of unknown format are dropped.
       var flat = add<RecordProviderPath>(p => { p.uid = "flat"; p.Path = dir; p.Recursive = false; p.Format = AudioFormat.NONE; });
       var missing = add<RecordProviderPath>(p => { p.uid = "missing"; p.Path = Path.Combine(dir, "gone"); });
-      Assert.True(until(() => deep.isReady && flat.isReady));
+      Assert.True(TestSupport.Until(() => deep.isReady && flat.isReady));
       Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(deep));
       Assert.Equal(new[] { "a.mp3", "c.ogg" }, names(flat));
       Assert.Contains(errors, e => e.StartsWith("Directory does not exists: " + Path.Combine(dir, "gone")));
       Assert.False(missing.isReady);
 
       file("new.mp3");
-      Assert.True(until(() => deep.isReady && deep.Records.Count == 3));
+      Assert.True(TestSupport.Until(() => deep.isReady && deep.Records.Count == 3));
       Assert.Equal(new[] { "a.mp3", "b.mp3", "new.mp3" }, names(deep));
    }
 
@@ -108,7 +89,7 @@ public class ProviderTests
       file("a.mp3"); file("sub/b.mp3"); file("c.ogg", "rec_tagged.ogg");
       var deep = add<RecordProviderPath>(p => { p.Path = dir; p.SlowAndSave = false; });
       var flat = add<RecordProviderPath>(p => { p.uid = "flat"; p.Path = dir; p.SlowAndSave = false; p.Recursive = false; });
-      Assert.True(until(() => deep.isReady && flat.isReady && deep.Records.Count == 2));
+      Assert.True(TestSupport.Until(() => deep.isReady && flat.isReady && deep.Records.Count == 2));
       Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(deep));
       Assert.Equal(new[] { "a.mp3" }, names(flat));
       Assert.Empty(errors);
@@ -124,7 +105,7 @@ public class ProviderTests
          Environment.SetEnvironmentVariable("HOME", dir);
          file("Music/a-b.mp3");
          first = add<RecordProviderPath>(p => p.Path = "");
-         Assert.True(until(() => first.isReady));
+         Assert.True(TestSupport.Until(() => first.isReady));
       }
       finally
       {
@@ -150,7 +131,7 @@ public class ProviderTests
       changes = 0;
       second.DeleteDB();
       Assert.False(second.hasDBFile);
-      Assert.True(until(() => changes == 1));
+      Assert.True(TestSupport.Until(() => changes == 1));
       Assert.Empty(second.Records);
 
       second.LoadDB(db);
@@ -170,14 +151,14 @@ public class ProviderTests
       foreach (string url in new[] { "file://" + dir + "/list.m3u", server.Url + "list.m3u", "file://" + dir + "/list.pls", server.Url + "list.pls" })
       {
          var p = add<RecordProviderPlaylist>(x => { x.URL = url; x.UseDatabase = false; x.ReadFileSize = true; });
-         Assert.True(until(() => p.isReady), url);
+         Assert.True(TestSupport.Until(() => p.isReady), url);
          Assert.Equal(new[] { ("First Song", 61f, 1152L), ("Second", 5f, 1152L) }, p.Records.Select(r => (r.Title, r.Duration, r.FileSize)));
          Assert.Equal(remote, p.Records[1].FilePath);
       }
 
       foreach (string url in new[] { "file://" + dir + "/none.m3u", server.Url + "none.pls" })
          add<RecordProviderPlaylist>(x => { x.URL = url; x.UseDatabase = false; });
-      Assert.True(until(() => errors.Count == 2));
+      Assert.True(TestSupport.Until(() => errors.Count == 2));
       Assert.All(errors, e => Assert.StartsWith("Could not load playlist file: '", e));
    }
 }

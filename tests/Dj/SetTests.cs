@@ -21,24 +21,13 @@ public class SetTests
       dir = TestSupport.NewTempDir();
    }
 
-   /// <summary>Adds a component on an inactive object, lets 'setup' set its fields, then activates it.</summary>
-   private static T add<T>(Action<T> setup) where T : Component
-   {
-      GameObject go = new GameObject(typeof(T).Name);
-      go.SetActive(false);
-      T comp = go.AddComponent<T>();
-      setup(comp);
-      go.SetActive(true);
-      return comp;
-   }
-
    /// <summary>A file provider over new files of the given sizes (in bytes).</summary>
    private RecordProviderFile files(bool autoUpdate, params (string name, int size)[] list)
    {
       foreach ((string name, int size) in list)
          File.WriteAllBytes(Path.Combine(dir, name), new byte[size]);
 
-      return add<RecordProviderFile>(p =>
+      return TestSupport.Add<RecordProviderFile>(p =>
       {
          p.AutoUpdate = autoUpdate;
          p.ReadFileSize = true;
@@ -47,9 +36,9 @@ public class SetTests
    }
 
    private static RecordProviderClip clips(params string[] names) =>
-      add<RecordProviderClip>(p => p.Clips = names.Select(n => AudioClip.Create(n, 8000, 1, 8000, false)).ToList());
+      TestSupport.Add<RecordProviderClip>(p => p.Clips = names.Select(n => AudioClip.Create(n, 8000, 1, 8000, false)).ToList());
 
-   private static RecordSet set(params BaseRecordProvider[] providers) => add<RecordSet>(s => s.RecordProviders = providers);
+   private static RecordSet set(params BaseRecordProvider[] providers) => TestSupport.Add<RecordSet>(s => s.RecordProviders = providers);
 
    private static string[] names(IEnumerable<Record> records) => records.Select(r => r.Name).ToArray();
 
@@ -97,7 +86,7 @@ public class SetTests
       RecordProviderFile p1 = files(true, ("d.mp3", 10), ("b.mp3", 10));
       RecordSet s1 = set(p1);
       RecordSet s2 = set(clips("c", "a"));
-      DJSet dj = add<DJSet>(d => d.Sets = new BaseSet[] { s1, s2 });
+      DJSet dj = TestSupport.Add<DJSet>(d => d.Sets = new BaseSet[] { s1, s2 });
       int changes = 0;
       dj.OnRecordsChange += () => changes++;
 
@@ -197,8 +186,8 @@ public class SetTests
    public void SimplePlayer_QueriesWithGlobalAndExplicitFilter()
    {
       RecordSet s = tagged();
-      Turntable deck = add<Turntable>(t => { });
-      SimplePlayer player = add<SimplePlayer>(p =>
+      Turntable deck = TestSupport.Add<Turntable>(t => { });
+      SimplePlayer player = TestSupport.Add<SimplePlayer>(p =>
       {
          p.Set = s;
          p.Turntable = deck;

@@ -19,17 +19,6 @@ public class ToolTests
       CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
    }
 
-   /// <summary>Adds a component to a new object as a scene does: fields set before it wakes.</summary>
-   public static T Add<T>(System.Action<T> set = null) where T : Component
-   {
-      GameObject go = new GameObject(typeof(T).Name);
-      go.SetActive(false);
-      T c = go.AddComponent<T>();
-      set?.Invoke(c);
-      go.SetActive(true);
-      return c;
-   }
-
    /// <summary>A deck with a record of a tone clip (8 kHz mono).</summary>
    private static Turntable deck(float seconds)
    {
@@ -38,16 +27,16 @@ public class ToolTests
       for (int i = 0; i < data.Length; i++)
          data[i] = Mathf.Sin(i * 0.3f) * 0.5f;
       clip.SetData(data, 0);
-      return Add<Turntable>(t => t.Record = new Record(clip));
+      return TestSupport.Add<Turntable>(t => t.Record = new Record(clip));
    }
 
    [Fact]
    public void CrossFader_SetsBothVolumes_GuiShowsPosition()
    {
       Turntable a = deck(1f), b = deck(1f);
-      CrossFader fader = Add<CrossFader>(f => { f.PlayerA = a; f.PlayerB = b; });
-      Text text = Add<Text>();
-      Add<GUICrossFader>(g => { g.Fader = fader; g.FaderText = text; });
+      CrossFader fader = TestSupport.Add<CrossFader>(f => { f.PlayerA = a; f.PlayerB = b; });
+      Text text = TestSupport.Add<Text>();
+      TestSupport.Add<GUICrossFader>(g => { g.Fader = fader; g.FaderText = text; });
 
       fader.FaderPosition = 0.25f;
       EngineHost.Step();
@@ -65,9 +54,9 @@ public class ToolTests
    public void RecordFader_FadesInAndOut_GuiShowsFadeTimeOrOff()
    {
       Turntable t = deck(6f);
-      RecordFader fader = Add<RecordFader>(f => { f.Player = t; f.FadeTime = 1.9f; });
-      Text text = Add<Text>();
-      Add<GUIRecordFader>(g => { g.Fader = fader; g.FaderText = text; });
+      RecordFader fader = TestSupport.Add<RecordFader>(f => { f.Player = t; f.FadeTime = 1.9f; });
+      Text text = TestSupport.Add<Text>();
+      TestSupport.Add<GUIRecordFader>(g => { g.Fader = fader; g.FaderText = text; });
       EngineHost.Step();
       Assert.Equal("Fade Time: off", text.text);
 
@@ -105,9 +94,9 @@ public class ToolTests
       EventPoint seconds = new EventPoint { Mode = PointMode.SECONDS, EventTimePosition = 0.5f };
       EventPoint percent = new EventPoint { Mode = PointMode.PERCENT, EventPosition = 0.5f };
       EventPoint samples = new EventPoint { Mode = PointMode.SAMPLES, EventSamplePosition = 12000 };
-      Eventer eventer = Add<Eventer>(e => { e.Player = t; e.EventPoints = new[] { samples, percent, seconds }; });
+      Eventer eventer = TestSupport.Add<Eventer>(e => { e.Player = t; e.EventPoints = new[] { samples, percent, seconds }; });
       GameObject shown = new GameObject("Shown");
-      Add<EventController>(c => { c.Event = eventer; c.EventObject = shown; });
+      TestSupport.Add<EventController>(c => { c.Event = eventer; c.EventObject = shown; });
       List<(Record, EventPoint, float)> reached = new List<(Record, EventPoint, float)>();
       eventer.OnEventPositionReached += (r, p) => reached.Add((r, p, t.Elapsed));
       EngineHost.Step();

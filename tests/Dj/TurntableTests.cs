@@ -25,11 +25,7 @@ public class TurntableTests
 
    private Turntable deck(Record record)
    {
-      GameObject go = new GameObject("Deck");
-      go.SetActive(false);
-      Turntable t = go.AddComponent<Turntable>();
-      t.Record = record;
-      go.SetActive(true);
+      Turntable t = TestSupport.Add<Turntable>(d => d.Record = record);
       t.OnPlaybackStart += r => log.Add("playback start");
       t.OnBufferingStart += r => log.Add("buffering start");
       t.OnBufferingEnd += r => log.Add("buffering end");

@@ -54,7 +54,7 @@ namespace Crosstales.DJ.Set
         {
             get
             {
-                return Records.Aggregate(0.0, (current, record) => current + record.Duration);
+                return PlaytimeRecords();
             }
         }
 
@@ -63,7 +63,7 @@ namespace Crosstales.DJ.Set
         {
             get
             {
-                return Records.Sum(record => record.FileSize);
+                return SizeRecords();
             }
         }
 

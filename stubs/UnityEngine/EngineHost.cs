@@ -59,7 +59,6 @@ namespace UnityEngine
          Time.frameCount++;
          Time.deltaTime = deltaTime;
          Time.timeD += deltaTime;
-         Time.simRealtime += deltaTime;
          down.Clear(); down.UnionWith(pressed); pressed.Clear();
          inFrame = true;
 
@@ -308,17 +307,16 @@ namespace UnityEngine
    public static class Time
    {
       internal static double timeD;
-      internal static double simRealtime;
 
       public static float deltaTime { get; internal set; }
       public static float time => (float)timeD;
       public static float fixedDeltaTime { get; set; } = 0.02f;
       public static int frameCount { get; internal set; }
-      public static float realtimeSinceStartup => EngineHost.RealTime ? (float)EngineHost.clock.Elapsed.TotalSeconds : (float)simRealtime;
+      public static float realtimeSinceStartup => EngineHost.RealTime ? (float)EngineHost.clock.Elapsed.TotalSeconds : (float)timeD;
 
       internal static void Reset()
       {
-         timeD = 0; simRealtime = 0; deltaTime = 0; frameCount = 0; fixedDeltaTime = 0.02f;
+         timeD = 0; deltaTime = 0; frameCount = 0; fixedDeltaTime = 0.02f;
       }
    }
 

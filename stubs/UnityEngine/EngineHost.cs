@@ -295,7 +295,7 @@ namespace UnityEngine
 
       private static void DoLoadScene(int index)
       {
-         foreach (Transform root in Roots.ToArray()) if (!root.gameObject.dontDestroyOnLoad) DestroyNow(root.gameObject);
+         foreach (Transform root in Roots.ToArray()) DestroyNow(root.gameObject);
          ActiveScene = new Scene(scenes[index].name, index);
          scenes[index].build?.Invoke();
       }

@@ -18,11 +18,7 @@ namespace UnityEngine
       public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
       public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
       public static float Clamp01(float value) => Clamp(value, 0f, 1f);
-      public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-      public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
       public static float Sin(float f) => (float)Math.Sin(f);
-      public static int RoundToInt(float f) => (int)Math.Round(f);
-      public static int FloorToInt(float f) => (int)Math.Floor(f);
    }
 
    public static class Random

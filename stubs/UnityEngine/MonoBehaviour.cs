@@ -109,16 +109,6 @@ namespace UnityEngine
          return c;
       }
 
-      public void StopCoroutine(Coroutine routine)
-      {
-         if (routine != null && routine.owner == this) routine.done = true;
-      }
-
-      public void StopCoroutine(IEnumerator routine)
-      {
-         foreach (Coroutine c in EngineHost.Coroutines.Where(c => c.owner == this && c.routine == routine)) c.done = true;
-      }
-
       public void StopAllCoroutines() => StopAll(false);
 
       internal void StopAll(bool withInvokes)
@@ -130,14 +120,6 @@ namespace UnityEngine
       /// <summary>Calls the parameterless method of this exact name (any visibility) after time seconds.</summary>
       public void Invoke(string methodName, float time) =>
          EngineHost.Invokes.Add(new EngineHost.InvokeCall { Owner = this, Method = methodName, Due = Time.timeD + time });
-
-      public void CancelInvoke() => EngineHost.Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this));
-
-      public void CancelInvoke(string methodName) => EngineHost.Invokes.RemoveAll(i => ReferenceEquals(i.Owner, this) && i.Method == methodName);
-
-      public bool IsInvoking() => EngineHost.Invokes.Any(i => ReferenceEquals(i.Owner, this));
-
-      public bool IsInvoking(string methodName) => EngineHost.Invokes.Any(i => ReferenceEquals(i.Owner, this) && i.Method == methodName);
    }
 
    public class YieldInstruction { }

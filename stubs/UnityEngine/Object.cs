@@ -33,12 +33,6 @@ namespace UnityEngine
       /// <summary>Destroys at the end of the frame (at once when no frame runs).</summary>
       public static void Destroy(Object obj) => EngineHost.Destroy(obj);
 
-      public static void DontDestroyOnLoad(Object target)
-      {
-         GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-         for (Transform t = go?.transform; t != null; t = t.parent) t.gameObject.dontDestroyOnLoad = t.parent == null;
-      }
-
       public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
       /// <summary>Objects on active GameObjects, in creation order.</summary>
@@ -49,16 +43,14 @@ namespace UnityEngine
          return active.SelectMany(go => go.components).Where(c => !c.destroyed).OfType<T>().ToArray();
       }
 
-      public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
-
-      public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
+      public static T Instantiate<T>(T original) where T : Object => (T)Clone(original);
 
       /// <summary>
       /// Copies the GameObject (of a component: its GameObject) with its children and components: each
       /// component gets the serialized fields of its original, references into the copied hierarchy
       /// pointing to the copies; then the copy gets Awake/OnEnable as a loaded object does.
       /// </summary>
-      private static Object Clone(Object original, Transform parent)
+      private static Object Clone(Object original)
       {
          GameObject source = original as GameObject ?? (original as Component)?.gameObject;
          if (source == null) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -68,7 +60,7 @@ namespace UnityEngine
          EngineHost.Suspended++;
          try
          {
-            copy = CopyTree(source, parent, map);
+            copy = CopyTree(source, null, map);
             copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map)
             {
@@ -142,7 +134,6 @@ namespace UnityEngine
    {
       internal readonly List<Component> components = new List<Component>();
       internal bool activeSelfField = true;
-      internal bool dontDestroyOnLoad;
 
       public GameObject() : this("New Game Object") { }
 
@@ -211,15 +202,6 @@ namespace UnityEngine
       public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 
       public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-
-      public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-      public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-      {
-         List<GameObject> nodes = new List<GameObject>();
-         transform.Collect(nodes);
-         return nodes.Where(n => includeInactive || n.activeInHierarchy).SelectMany(n => n.GetComponents<T>()).ToArray();
-      }
    }
 
    public class Component : Object
@@ -233,11 +215,5 @@ namespace UnityEngine
       public override string name { get => go?.name; set { if (go != null) go.name = value; } }
 
       public T GetComponent<T>() => go.GetComponent<T>();
-
-      public T[] GetComponents<T>() => go.GetComponents<T>();
-
-      public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-
-      public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
    }
 }

@@ -44,22 +44,13 @@ namespace UnityEngine
       public static int GetInt(string key, int defaultValue = 0) =>
          int.TryParse(Get(key, 'i'), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
 
-      public static float GetFloat(string key, float defaultValue = 0f) =>
-         float.TryParse(Get(key, 'f'), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
-
       public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
 
       public static void SetInt(string key, int value) => Values[key] = "i:" + value.ToString(CultureInfo.InvariantCulture);
 
-      public static void SetFloat(string key, float value) => Values[key] = "f:" + value.ToString("R", CultureInfo.InvariantCulture);
-
       public static void SetString(string key, string value) => Values[key] = "s:" + value;
 
       public static bool HasKey(string key) => Values.ContainsKey(key);
-
-      public static void DeleteKey(string key) => Values.Remove(key);
-
-      public static void DeleteAll() => Values.Clear();
 
       public static void Save() =>
          File.WriteAllLines(FilePath, Values.Select(kv => Escape(kv.Key) + "=" + Escape(kv.Value)));

@@ -207,7 +207,12 @@ public class GuiTests
       string dir1 = TestSupport.NewTempDir(), dir2 = TestSupport.NewTempDir();
       File.Copy(TestSupport.Data("gui_one.mp3"), Path.Combine(dir1, "gui_one.mp3"));
       File.Copy(TestSupport.Data("gui_two.mp3"), Path.Combine(dir2, "gui_two.mp3"));
-      RecordProviderPath provider = TestSupport.Add<RecordProviderPath>(p => { p.uid = "gui"; p.Path = dir1; });
+      // The provider wakes after the controller has started, so a fast first scan cannot report before the lock.
+      GameObject providerObject = new GameObject("Provider");
+      providerObject.SetActive(false);
+      RecordProviderPath provider = providerObject.AddComponent<RecordProviderPath>();
+      provider.uid = "gui";
+      provider.Path = dir1;
       Button b = button("Button");
       b.image.color = new Color(0f, 1f, 0f, 1f);
       Text label = text("Label");
@@ -217,6 +222,7 @@ public class GuiTests
       Assert.False(b.interactable);
       Assert.StartsWith(dir1, label.text);
       Assert.False(path.gameObject.activeSelf);
+      providerObject.SetActive(true);
       Assert.True(TestSupport.Until(() => b.interactable));
       Assert.Single(provider.Records);
 

@@ -19,14 +19,17 @@ public class SimplePlayerTests
       EngineHost.Reset();
    }
 
-   private SimplePlayer player(bool playOnStart)
+   private SimplePlayer player(bool playOnStart, string broken = null)
    {
       string dir = TestSupport.NewTempDir();
       List<string> files = new List<string>();
       foreach (string name in new[] { "c_three.mp3", "a_one.mp3", "b_two.mp3" })
       {
          files.Add(Path.Combine(dir, name));
-         File.Copy(TestSupport.Data("deck_tone.mp3"), files[files.Count - 1]);
+         if (name == broken)
+            File.WriteAllBytes(files[files.Count - 1], new byte[3000]);
+         else
+            File.Copy(TestSupport.Data("deck_tone.mp3"), files[files.Count - 1]);
       }
 
       GameObject go = new GameObject("Player");
@@ -49,17 +52,20 @@ public class SimplePlayerTests
       EngineHost.RunUntil(() => sp.isAudioPlaying && sp.CurrentRecord.Name == name, 1f);
 
    [Fact]
-   public void PlayOnStart_PlaysTheFirst_EndlessGoesOn_StopEnds()
+   public void PlayOnStart_PlaysTheFirst_EndlessGoesOn_SkipsAFailure_StopEnds()
    {
       int played = Context.TotalRecordsPlayed;
       List<string> changes = new List<string>();
-      SimplePlayer sp = player(true);
+      List<string> errors = new List<string>();
+      SimplePlayer sp = player(true, "b_two.mp3");
       sp.OnRecordChange += r => changes.Add(r.Name);
+      sp.OnErrorInfo += (r, info) => errors.Add(r.Name);
 
       Assert.True(plays(sp, "a_one.mp3"));
-      Assert.True(EngineHost.RunUntil(() => starts.Count == 2, 2f));
-      Assert.Equal(new[] { "a_one.mp3", "b_two.mp3" }, starts);
-      Assert.Equal(new[] { "a_one.mp3", "b_two.mp3" }, changes);
+      Assert.True(EngineHost.RunUntil(() => starts.Count == 2, 3f));
+      Assert.Equal(new[] { "a_one.mp3", "c_three.mp3" }, starts);
+      Assert.Equal(new[] { "a_one.mp3", "c_three.mp3" }, changes);
+      Assert.Equal(new[] { "b_two.mp3" }, errors);
 
       sp.Stop();
       EngineHost.RunFor(2f);

@@ -7,8 +7,8 @@ namespace Crosstales.DJ.Util
    {
       #region Constant variables
 
-      /// <summary>Minimal time between two accepted Play calls (in seconds).</summary>
-      public const float PLAY_CALL_SPEED = 0.4f;
+      /// <summary>Minimal time between two accepted Play calls (in seconds); shorter than INVOKE_DELAY, so that endless play may skip on from a record that fails as soon as it starts.</summary>
+      public const float PLAY_CALL_SPEED = 0.05f;
 
       /// <summary>Delay of calls started through Invoke (in seconds).</summary>
       public const float INVOKE_DELAY = 0.1f;

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class MmmVrManager : MonoBehaviour {
-    public enum VrPlatform { NONE, CARDBOARD, DAYDREAM }
+    public enum VrPlatform { NONE, DAYDREAM }
 
     public VrPlatform CurrentVrPlatform = VrPlatform.NONE;
 

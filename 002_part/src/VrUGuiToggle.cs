@@ -2,9 +2,9 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-// a toggle for the VR UI: a click (or a submit event) flips it and invokes onValueChanged;
+// a toggle for the VR UI: a submit event flips it and invokes onValueChanged;
 // setting IsOn from code only shows the state
-public class VrUGuiToggle : MonoBehaviour, ISubmitHandler, IPointerClickHandler {
+public class VrUGuiToggle : MonoBehaviour, ISubmitHandler {
     public GameObject Checkmark;
     public UnityEvent onValueChanged = new UnityEvent();
 
@@ -18,10 +18,6 @@ public class VrUGuiToggle : MonoBehaviour, ISubmitHandler, IPointerClickHandler 
                 Checkmark.SetActive(isOn);
             }
         }
-    }
-
-    public void OnPointerClick(PointerEventData eventData) {
-        Click();
     }
 
     public void OnSubmit(BaseEventData eventData) {

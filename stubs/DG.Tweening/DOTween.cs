@@ -11,7 +11,7 @@ namespace DG.Tweening
    public delegate void DOSetter<in T>(T pNewValue);
    public delegate void TweenCallback();
 
-   public enum Ease { Unset, Linear, InOutSine, OutQuad }
+   public enum Ease { InOutSine, OutQuad }
 
    public class Tweener
    {
@@ -49,7 +49,7 @@ namespace DG.Tweening
          }
          elapsed += (double)(decimal)deltaTime;
          float t = duration > 0f && elapsed < duration - 1e-5 ? (float)(elapsed / duration) : 1f;
-         float k = ease == Ease.Linear ? t : ease == Ease.InOutSine ? -0.5f * ((float)Math.Cos(Math.PI * t) - 1f) : -t * (t - 2f);
+         float k = ease == Ease.InOutSine ? -0.5f * ((float)Math.Cos(Math.PI * t) - 1f) : -t * (t - 2f);
          setter(startValue + (endValue - startValue) * k);
          if (t < 1f) return false;
          onComplete?.Invoke();
@@ -73,7 +73,7 @@ namespace DG.Tweening
 
       public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
       {
-         var tween = new Tweener(getter, setter, endValue, duration, defaultEaseType == Ease.Unset ? Ease.OutQuad : defaultEaseType);
+         var tween = new Tweener(getter, setter, endValue, duration, defaultEaseType);
          tweens.Add(tween);
          return tween;
       }

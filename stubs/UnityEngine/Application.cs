@@ -16,7 +16,7 @@ namespace UnityEngine
 
    public enum NetworkReachability
    {
-      NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork
+      NotReachable, ReachableViaLocalAreaNetwork
    }
 
    public static class Application

@@ -74,25 +74,19 @@ namespace UnityEngine
 
       internal void Fail() => state = AudioDataLoadState.Failed;
 
-      /// <summary>Reads samples from offsetSamples (in frames) on, wrapping around at the clip's end.</summary>
-      public bool GetData(float[] data, int offsetSamples) => copy(data, offsetSamples, false);
-
       /// <summary>Writes samples from offsetSamples (in frames) on, wrapping around at the clip's end.</summary>
-      public bool SetData(float[] data, int offsetSamples) => copy(data, offsetSamples, true);
-
-      private bool copy(float[] buffer, int offsetSamples, bool write)
+      public bool SetData(float[] buffer, int offsetSamples)
       {
-         if (this.data == null || buffer == null || offsetSamples < 0 || offsetSamples >= samples)
+         if (data == null || buffer == null || offsetSamples < 0 || offsetSamples >= samples)
          {
-            Debug.LogError("AudioClip." + (write ? "SetData" : "GetData") + " failed on '" + name + "' (" +
-               (this.data == null ? "streamed or not loaded" : "bad offset") + ")");
+            Debug.LogError("AudioClip.SetData failed on '" + name + "' (" + (data == null ? "streamed or not loaded" : "bad offset") + ")");
             return false;
          }
          long pos = (long)offsetSamples * channels;
          for (int i = 0; i < buffer.Length; i++, pos++)
          {
-            if (pos >= this.data.Length) pos = 0;
-            if (write) this.data[pos] = buffer[i]; else buffer[i] = this.data[pos];
+            if (pos >= data.Length) pos = 0;
+            data[pos] = buffer[i];
          }
          return true;
       }
@@ -128,12 +122,6 @@ namespace UnityEngine
       }
 
       public int timeSamples { get => (int)position; set => seek(value); }
-
-      public float time
-      {
-         get => source != null && source.frequency > 0 ? (float)position / source.frequency : 0f;
-         set => seek(source != null ? (long)((double)value * source.frequency) : 0);
-      }
 
       /// <summary>Resumes a paused source, restarts a playing one, starts a stopped one at its position.</summary>
       public void Play()

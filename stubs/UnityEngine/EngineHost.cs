@@ -286,13 +286,6 @@ namespace UnityEngine
          else DoLoadScene(index);
       }
 
-      internal static void LoadScene(string name)
-      {
-         int index = scenes.FirstOrDefault(s => s.Value.name == name).Key;
-         if (scenes.TryGetValue(index, out var scene) && scene.name == name) LoadScene(index);
-         else Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
-      }
-
       private static void DoLoadScene(int index)
       {
          foreach (Transform root in Roots.ToArray()) DestroyNow(root.gameObject);

@@ -5,8 +5,6 @@ namespace UnityEngine.Events
 {
    public delegate void UnityAction();
 
-   public delegate void UnityAction<T0>(T0 arg0);
-
    public abstract class UnityEventBase
    {
       /// <summary>A copy with its own listener list (Instantiate copies events this way).</summary>
@@ -19,10 +17,6 @@ namespace UnityEngine.Events
 
       public void AddListener(UnityAction call) => listeners.Add(call);
 
-      public void RemoveListener(UnityAction call) => listeners.Remove(call);
-
-      public void RemoveAllListeners() => listeners.Clear();
-
       public void Invoke()
       {
          foreach (UnityAction call in listeners.ToArray()) call();
@@ -32,29 +26,6 @@ namespace UnityEngine.Events
       {
          UnityEvent copy = (UnityEvent)MemberwiseClone();
          copy.listeners = new List<UnityAction>(listeners);
-         return copy;
-      }
-   }
-
-   public class UnityEvent<T0> : UnityEventBase
-   {
-      private List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-
-      public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-
-      public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
-      public void RemoveAllListeners() => listeners.Clear();
-
-      public void Invoke(T0 arg0)
-      {
-         foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0);
-      }
-
-      internal override UnityEventBase Copy()
-      {
-         UnityEvent<T0> copy = (UnityEvent<T0>)MemberwiseClone();
-         copy.listeners = new List<UnityAction<T0>>(listeners);
          return copy;
       }
    }

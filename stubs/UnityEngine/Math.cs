@@ -7,10 +7,7 @@ namespace UnityEngine
 {
    public static class Mathf
    {
-      public const float PI = (float)Math.PI;
-
       public static float Abs(float f) => Math.Abs(f);
-      public static int Abs(int i) => Math.Abs(i);
       public static float Max(float a, float b) => a > b ? a : b;
       public static int Max(int a, int b) => a > b ? a : b;
       public static float Min(float a, float b) => a < b ? a : b;
@@ -27,11 +24,6 @@ namespace UnityEngine
 
       /// <summary>A random number in [0, 1].</summary>
       public static float value => (float)random.NextDouble();
-
-      public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
-
-      /// <summary>A random int in [min, max) (max excluded).</summary>
-      public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
    }
 
    public struct Vector2
@@ -55,11 +47,7 @@ namespace UnityEngine
       }
 
       public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-      public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
       public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-      public static Vector2 operator *(float d, Vector2 a) => a * d;
-      public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
-      public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 
       public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
    }
@@ -80,12 +68,10 @@ namespace UnityEngine
       public Vector3(float x, float y) : this(x, y, 0f) { }
 
       public static Vector3 zero => new Vector3(0f, 0f, 0f);
-      public static Vector3 one => new Vector3(1f, 1f, 1f);
 
       public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
       public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
       public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-      public static Vector3 operator *(float d, Vector3 a) => a * d;
 
       public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
    }
@@ -185,8 +171,6 @@ namespace UnityEngine
          this.b = b;
          this.a = a;
       }
-
-      public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
       public static Color white => new Color(1f, 1f, 1f, 1f);
 

@@ -135,8 +135,6 @@ namespace UnityEngine
       internal readonly List<Component> components = new List<Component>();
       internal bool activeSelfField = true;
 
-      public GameObject() : this("New Game Object") { }
-
       public GameObject(string name)
       {
          this.name = name;
@@ -147,8 +145,6 @@ namespace UnityEngine
       }
 
       public Transform transform { get; private set; }
-
-      public GameObject gameObject => this;
 
       public bool activeSelf => activeSelfField;
 

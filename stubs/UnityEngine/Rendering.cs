@@ -6,13 +6,6 @@ namespace UnityEngine
    {
       internal Material() { }
 
-      public Material(Material source)
-      {
-         mainTextureOffset = source.mainTextureOffset;
-         mainTextureScale = source.mainTextureScale;
-         color = source.color;
-      }
-
       public Vector2 mainTextureOffset { get; set; } = Vector2.zero;
 
       public Vector2 mainTextureScale { get; set; } = Vector2.one;

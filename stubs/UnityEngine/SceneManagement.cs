@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
    {
       public static void LoadScene(int sceneBuildIndex) => EngineHost.LoadScene(sceneBuildIndex);
 
-      public static void LoadScene(string sceneName) => EngineHost.LoadScene(sceneName);
-
       public static Scene GetActiveScene() => EngineHost.ActiveScene;
    }
 }

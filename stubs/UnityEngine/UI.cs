@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's UI (UnityEngine.UI) and event system (UnityEngine.EventSystems):
 // Text (a change of text is recorded for EngineHost.TakeChangedTexts), Image, RawImage, Button, Slider, Toggle,
-// InputField, and ExecuteEvents sending submit, click and pointer enter/exit events to a GameObject's
+// InputField, and ExecuteEvents sending submit and pointer enter/exit events to a GameObject's
 // handlers. Nothing is drawn; the host may print the changed texts.
 using System;
 using System.Linq;
@@ -14,11 +14,6 @@ namespace UnityEngine.EventSystems
    public interface ISubmitHandler : IEventSystemHandler
    {
       void OnSubmit(BaseEventData eventData);
-   }
-
-   public interface IPointerClickHandler : IEventSystemHandler
-   {
-      void OnPointerClick(PointerEventData eventData);
    }
 
    public interface IPointerEnterHandler : IEventSystemHandler
@@ -138,47 +133,23 @@ namespace UnityEngine.UI
       public virtual bool IsInteractable() => interactable;
    }
 
-   public class Button : Selectable, ISubmitHandler, IPointerClickHandler
+   public class Button : Selectable, ISubmitHandler
    {
       public class ButtonClickedEvent : UnityEvent { }
 
       public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-      public virtual void OnSubmit(BaseEventData eventData) => Press();
-
-      public virtual void OnPointerClick(PointerEventData eventData) => Press();
-
-      private void Press()
+      public virtual void OnSubmit(BaseEventData eventData)
       {
          if (IsActive() && IsInteractable()) onClick.Invoke();
       }
    }
 
-   public class Toggle : Selectable, ISubmitHandler, IPointerClickHandler
+   public class Toggle : Selectable, ISubmitHandler
    {
-      public class ToggleEvent : UnityEvent<bool> { }
+      public bool isOn { get; set; } = true;
 
-      private bool m_IsOn = true;
-
-      public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-      /// <summary>A change invokes onValueChanged.</summary>
-      public bool isOn
-      {
-         get => m_IsOn;
-         set
-         {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            onValueChanged.Invoke(value);
-         }
-      }
-
-      public virtual void OnSubmit(BaseEventData eventData) => Flip();
-
-      public virtual void OnPointerClick(PointerEventData eventData) => Flip();
-
-      private void Flip()
+      public virtual void OnSubmit(BaseEventData eventData)
       {
          if (IsActive() && IsInteractable()) isOn = !isOn;
       }
@@ -186,34 +157,11 @@ namespace UnityEngine.UI
 
    public class Slider : Selectable
    {
-      public class SliderEvent : UnityEvent<float> { }
-
       private float m_Value;
-      private float m_MinValue;
-      private float m_MaxValue = 1f;
 
-      public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-
-      public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
-
-      public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
-
-      /// <summary>Kept within minValue..maxValue; a change invokes onValueChanged.</summary>
-      public float value
-      {
-         get => m_Value;
-         set
-         {
-            float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
-            if (m_Value == v) return;
-            m_Value = v;
-            onValueChanged.Invoke(v);
-         }
-      }
+      /// <summary>Kept within 0..1 (the slider's default range).</summary>
+      public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
    }
 
-   public class InputField : Selectable
-   {
-      public string text { get; set; } = string.Empty;
-   }
+   public class InputField : Selectable { }
 }

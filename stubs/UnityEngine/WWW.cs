@@ -2,7 +2,6 @@
 // instruction that waits until done; bytes is empty on a network error; GetAudioClip gives a clip at once
 // that is Loading until the download ends, then Loaded (decoded) or Failed.
 using System;
-using System.Text;
 using UnityEngine.Networking;
 
 namespace UnityEngine
@@ -30,9 +29,7 @@ namespace UnityEngine
 
       public bool isDone => done;
       public override bool keepWaiting => !done;
-      public string error => done ? result.Error : null;
       public byte[] bytes => done && !result.NetworkError ? result.Bytes : Array.Empty<byte>();
-      public string text => Encoding.UTF8.GetString(bytes);
 
       public AudioClip GetAudioClip(bool threeD, bool stream = false, AudioType audioType = AudioType.UNKNOWN)
       {

@@ -63,7 +63,7 @@ public class SettingsTests
 
    [Theory]
    [InlineData(MmmVrManager.VrPlatform.DAYDREAM, false)]
-   [InlineData(MmmVrManager.VrPlatform.CARDBOARD, true)]
+   [InlineData(MmmVrManager.VrPlatform.NONE, true)]
    public void DefaultsAndLockSpiralRow(MmmVrManager.VrPlatform platform, bool lockRowShown)
    {
       SettingsTests t = new SettingsTests(platform);

@@ -70,7 +70,6 @@ namespace UnityEngine.Networking
    {
       internal byte[] bytes;
 
-      public byte[] data => bytes;
       public string text => bytes == null ? null : Encoding.UTF8.GetString(bytes);
 
       /// <summary>Works on the received bytes of a successful request; returns an error or null.</summary>

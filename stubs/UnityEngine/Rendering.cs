@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's Renderer and Material: each renderer has its own material with the
-// main texture's offset and scale and a colour (nothing is drawn).
+// main texture's offset and scale (nothing is drawn).
 namespace UnityEngine
 {
    public class Material : Object
@@ -9,8 +9,6 @@ namespace UnityEngine
       public Vector2 mainTextureOffset { get; set; } = Vector2.zero;
 
       public Vector2 mainTextureScale { get; set; } = Vector2.one;
-
-      public Color color { get; set; } = Color.white;
    }
 
    public class Renderer : Component

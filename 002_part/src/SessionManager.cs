@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using System.IO;
 using System;
 using UnityEngine.Networking;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 using CielaSpike;
@@ -91,7 +92,7 @@ public class SessionManager : MonoBehaviour {
         sessionFolderpath = sessionFolderpath + "/";
 
 
-        BinaryFormatter s_Binaryformatter = new BinaryFormatter();
+        BinaryFormatter s_Binaryformatter = new BinaryFormatter { Binder = new SessionBinder() };
         FileStream s_File = File.Open(sessionFullPath, FileMode.Open);
         Session_1_1 s_Sessionfile = null;
         try {
@@ -110,6 +111,9 @@ public class SessionManager : MonoBehaviour {
         s_File.Close();
 
         session = s_Sessionfile;
+        if (session == null) {
+            return;
+        }
 
         GeneralManager generalManager = FindObjectOfType<GeneralManager>();
         
@@ -246,7 +250,7 @@ public class SessionManager : MonoBehaviour {
             w_loader.OnLoadingFailed += (exception) => {
                 Debug.Log("Loading has failed: " + exception.Message);
 
-                StartCoroutine(loadClip2020(audiofilepath, AudioType.MPEG));
+                StartCoroutine(loadClip2020(audiofilepath, decoder == RuntimeAudioClipLoader.SelectDecoder.Ogg ? AudioType.OGGVORBIS : decoder == RuntimeAudioClipLoader.SelectDecoder.WAV ? AudioType.WAV : AudioType.MPEG));
 
             };
 
@@ -256,6 +260,7 @@ public class SessionManager : MonoBehaviour {
             yield return 0;
             SetTimerFromSessionLength();
         }
+        loader.Dispose();
 
 
 
@@ -410,7 +415,7 @@ public class SessionManager : MonoBehaviour {
         }
 
         //fill up legacy sessions with addendum fields:
-        if (!OverrideForHardCodedSession && session.Audiolength <= 0 && session.mindSyncSettings.CustomLength <= 0 && session.textscriptLength<=0) {
+        if (!OverrideForHardCodedSession && session.Audiolength <= 0 && (session.mindSyncSettings == null || session.mindSyncSettings.CustomLength <= 0) && session.textscriptLength<=0) {
 
             if (AudioFile != null && AudioFile.clip != null) {
                 session.Audiolength = AudioFile.clip.length;
@@ -419,7 +424,9 @@ public class SessionManager : MonoBehaviour {
                 session.textscriptLength = HypnoScript.getLength();
             }
 
-            session.mindSyncSettings.CustomLength = MindSyncManager.GetCustomLength();
+            if (session.mindSyncSettings != null) {
+                session.mindSyncSettings.CustomLength = MindSyncManager.GetCustomLength();
+            }
             session.formatVersion = 1;
 
             //save session:
@@ -457,4 +464,18 @@ public class SessionManager : MonoBehaviour {
         }
     }
    
+    // a session file holds a Session (and its addendum): no other type is read from it
+    private class SessionBinder : SerializationBinder {
+        private static readonly Type[] sessionTypes = { typeof(Session), typeof(Session.AudioFile), typeof(Session.TextSubliminals),
+            typeof(Session.MindSyncSettings), typeof(Session.SubliminalSettings), typeof(SessionAddendumV1) };
+
+        public override Type BindToType(string assemblyName, string typeName) {
+            foreach (Type sessionType in sessionTypes) {
+                if (sessionType.FullName == typeName) {
+                    return sessionType;
+                }
+            }
+            throw new SerializationException("not a session type: " + typeName);
+        }
+    }
 }

@@ -8,6 +8,7 @@ public class SimpleUiTextureAnimator : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+		GetComponent<UnityEngine.UI.Image> ().material = new Material (GetComponent<UnityEngine.UI.Image> ().material);
 		tiling = this.GetComponent<UnityEngine.UI.Image> ().material.mainTextureScale;
 	}
 	

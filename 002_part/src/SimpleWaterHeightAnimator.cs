@@ -19,7 +19,7 @@ public class SimpleWaterHeightAnimator : MonoBehaviour {
         DOTween.defaultEaseType = Ease.InOutSine;
         float targetY = StartY - (HeightVariance / 2f);
 
-        DOTween.To(() => currentHeight, x => currentHeight = x, targetY, WaveTime / 2).OnComplete(OnOscillationPeak);
+        DOTween.To(() => currentHeight, x => currentHeight = x, targetY, WaveTime / 2).OnComplete(OnOscillationPeak).SetLink(gameObject);
     }
 
     void OnOscillationPeak() {
@@ -30,7 +30,7 @@ public class SimpleWaterHeightAnimator : MonoBehaviour {
             targetY = StartY + (HeightVariance / 2f);
 
         }
-        DOTween.To(() => currentHeight, x => currentHeight = x, targetY, WaveTime).OnComplete(OnOscillationPeak);
+        DOTween.To(() => currentHeight, x => currentHeight = x, targetY, WaveTime).OnComplete(OnOscillationPeak).SetLink(gameObject);
     }
 
     void Update () {

@@ -1,6 +1,7 @@
 // Stands in for the tween library (DG.Tweening.DOTween): float tweens from the getter's value at their
 // first update to the end value, eased, advanced by each engine frame's deltaTime; the completion
-// callback runs when a tween ends. EngineHost.Reset drops every tween.
+// callback runs when a tween ends; a tween linked to a GameObject is killed when that object is destroyed.
+// EngineHost.Reset drops every tween.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,6 +21,7 @@ namespace DG.Tweening
       private readonly float endValue, duration;
       private readonly Ease ease;
       private TweenCallback onComplete;
+      private GameObject link;
       private float startValue;
       private double elapsed;
       private bool started;
@@ -39,9 +41,16 @@ namespace DG.Tweening
          return this;
       }
 
+      public Tweener SetLink(GameObject gameObject)
+      {
+         link = gameObject;
+         return this;
+      }
+
       /// <summary>Advances the tween; true when it has ended.</summary>
       internal bool Advance(float deltaTime)
       {
+         if (link is not null && link == null) return true;
          if (!started)
          {
             started = true;

@@ -1,10 +1,16 @@
 // Stand-in for the Unity engine's Renderer and Material: each renderer has its own material with the
-// main texture's offset and scale (nothing is drawn).
+// main texture's offset and scale (nothing is drawn); new Material(source) copies one.
 namespace UnityEngine
 {
    public class Material : Object
    {
       internal Material() { }
+
+      public Material(Material source)
+      {
+         mainTextureOffset = source.mainTextureOffset;
+         mainTextureScale = source.mainTextureScale;
+      }
 
       public Vector2 mainTextureOffset { get; set; } = Vector2.zero;
 

@@ -85,10 +85,17 @@ namespace UnityEngine.UI
    {
       [NonSerialized] private Material instance;
 
+      private static Material defaultMaterial;
+
+      static Graphic()
+      {
+         EngineHost.Resetting += () => defaultMaterial = null;
+      }
+
       public virtual Color color { get; set; } = Color.white;
 
-      /// <summary>This graphic's own material.</summary>
-      public virtual Material material { get => instance ??= new Material(); set => instance = value; }
+      /// <summary>The material set on this graphic, else the default UI material that all graphics share.</summary>
+      public virtual Material material { get => instance ?? (defaultMaterial ??= new Material()); set => instance = value; }
    }
 
    public abstract class MaskableGraphic : Graphic { }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,44 @@ public class SessionPlayTests
       {
          Assert.Equal(written, File.ReadAllBytes(path));
       }
+   }
+
+   [Fact]
+   public void LegacySessionWithoutBrainSyncStarts()
+   {
+      Session session = NewSession("sess_tone.ogg", false, 0);
+      session.mindSyncSettings = null;
+      string path = SessionScene.WriteSessionFile("s3", session, null, "sess_tone.ogg");
+      SessionScene s = new SessionScene(sc => sc.General.SessionFile = path);
+      Assert.True(EngineHost.RunUntil(() => s.Audio.isPlaying, 3));
+      Assert.False(s.Sync.gameObject.activeSelf);
+      using FileStream file = File.OpenRead(path);
+      Assert.Equal(1, ((Session)new BinaryFormatter().Deserialize(file)).formatVersion); // filled up and saved
+   }
+
+   [Serializable]
+   public sealed class NotASession
+   {
+      public static bool Built;
+
+      [OnDeserialized]
+      private void built(StreamingContext context) => Built = true;
+   }
+
+   [Fact]
+   public void FileWithoutASessionIsRefused()
+   {
+      string path = Path.Combine(Application.persistentDataPath, "other.session");
+      using (FileStream file = File.Create(path)) new BinaryFormatter().Serialize(file, new NotASession());
+      NotASession.Built = false;
+      string log = SessionScene.CaptureLog(() =>
+      {
+         new SessionScene(sc => sc.General.SessionFile = path);
+         EngineHost.RunFor(1);
+      });
+      Assert.False(NotASession.Built); // no other type is made from a session file
+      Assert.Contains("Error: not a session type: SessionPlayTests+NotASession", log);
+      Assert.DoesNotContain("NullReferenceException", log);
    }
 
    [Fact]

@@ -30,6 +30,7 @@ public class SimpleAnimatorTests
       Image image = uiObject.AddComponent<Image>();
       image.material.mainTextureScale = new Vector2(1, 3);
       uiObject.AddComponent<SimpleUiTextureAnimator>().rotation = new Vector2(-0.5f, 0.5f);
+      Image plain = new GameObject("Plain").AddComponent<Image>(); // shares the default UI material
 
       GameObject water = Inactive("Water");
       water.transform.localPosition = new Vector3(1, 10, 2);
@@ -51,6 +52,7 @@ public class SimpleAnimatorTests
       Assert.Equal(-0.25f, renderer.material.mainTextureOffset.y, 2);   // -1.25
       Assert.Equal(-0.25f, image.material.mainTextureOffset.x, 2);      // -1.25
       Assert.Equal(0.75f, image.material.mainTextureOffset.y, 2);       // 3.75
+      Assert.Equal((0f, 0f), (plain.material.mainTextureOffset.x, plain.material.mainTextureOffset.y)); // the animator moves its own copy
 
       // the water rises for WaveTime to its high point
       EngineHost.RunFor(0.52f);

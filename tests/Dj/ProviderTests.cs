@@ -41,6 +41,10 @@ public class ProviderTests
 
    private static string[] names(BaseRecordProvider p) => p.Records.Select(r => r.Name).OrderBy(n => n).ToArray();
 
+   /// <summary>Open file watchers: each holds an inotify instance (Linux).</summary>
+   private static int watchers() => new DirectoryInfo("/proc/self/fd").EnumerateFileSystemInfos()
+      .Count(f => { try { return f.LinkTarget == "anon_inode:inotify"; } catch (IOException) { return false; } });
+
    [Fact]
    public void FileAndClipProvidersLoadOnStartAndReloadOnCountChange()
    {
@@ -64,6 +68,7 @@ public class ProviderTests
    {
       file("a.mp3"); file("sub/b.mp3"); file("c.ogg", "rec_tagged.ogg");
       File.WriteAllText(Path.Combine(dir, "notes.txt"), "x");
+      int before = watchers();
 
       var deep = add<RecordProviderPath>(p => { p.Path = dir; p.WatchDog = true; });
       // Format NONE lists every file ("*"); records of unknown format are dropped.
@@ -78,6 +83,10 @@ public class ProviderTests
       file("new.mp3");
       Assert.True(TestSupport.Until(() => deep.isReady && deep.Records.Count == 3));
       Assert.Equal(new[] { "a.mp3", "b.mp3", "new.mp3" }, names(deep));
+      // the reload's watcher replaces the first one; none is left once the provider is gone
+      Assert.True(TestSupport.Until(() => watchers() == before + 1));
+      Object.Destroy(deep.gameObject);
+      Assert.True(TestSupport.Until(() => watchers() == before));
    }
 
    [Fact]
@@ -93,6 +102,26 @@ public class ProviderTests
       Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(deep));
       Assert.Equal(new[] { "a.mp3" }, names(flat));
       Assert.Empty(errors);
+
+      // a tree with many folders that find may not read (run as a user, not root): the scan still ends
+      string bin = TestSupport.NewTempDir(), path = Environment.GetEnvironmentVariable("PATH");
+      File.WriteAllText(Path.Combine(bin, "find"), "#!/bin/sh\n[ \"$(id -u)\" = 0 ] && exec setpriv --reuid=nobody --regid=nogroup --clear-groups /usr/bin/find \"$@\"\nexec /usr/bin/find \"$@\"\n");
+      File.SetUnixFileMode(Path.Combine(bin, "find"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+      for (int i = 0; i < 2000; i++)
+         File.SetUnixFileMode(Directory.CreateDirectory(Path.Combine(dir, "locked", "folder" + i)).FullName, UnixFileMode.None);
+      try
+      {
+         Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+         var locked = add<RecordProviderPath>(p => { p.uid = "locked"; p.Path = dir; p.SlowAndSave = false; });
+         Assert.True(TestSupport.Until(() => locked.isReady));
+         Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(locked));
+         Assert.StartsWith("Could not scan the path: 1" + Environment.NewLine, Assert.Single(errors));
+         Assert.Contains("folder1999", errors[0]);
+      }
+      finally
+      {
+         Environment.SetEnvironmentVariable("PATH", path);
+      }
    }
 
    [Fact]
@@ -144,7 +173,7 @@ public class ProviderTests
       using var server = new TestSupport.FileServer(dir);
       string local = file("a-b.mp3");
       file("rec_plain.mp3");
-      string remote = server.Url + "rec_plain.mp3";
+      string remote = server.Url + "rec_plain.mp3?name=rec_plain.mp3"; // a stream address with a query value
       File.WriteAllText(Path.Combine(dir, "list.m3u"), $"#EXTM3U\n#EXTINF:61,First Song\n{local}\n\n#EXTINF:5,Second\r\n{remote}\r\nnotes.txt\n");
       File.WriteAllText(Path.Combine(dir, "list.pls"), $"[playlist]\nFile1={local}\nTitle1=First Song\nLength1=61\nFile2={remote}\nLength2=5\nTitle2=Second\nFile3=notes.txt\nNumberOfEntries=3\n");
 

@@ -63,7 +63,7 @@ public class SetTests
       RecordProviderFile p1 = files(true, ("c.mp3", 100), ("a.mp3", 100));
       RecordProviderClip p2 = clips("b");
       p2.AutoUpdate = false;
-      RecordSet s = set(p1, p2);
+      RecordSet s = set(p1, null, p2); // an empty slot is skipped
       int changes = 0;
       s.OnRecordsChange += () => changes++;
 
@@ -86,7 +86,7 @@ public class SetTests
       RecordProviderFile p1 = files(true, ("d.mp3", 10), ("b.mp3", 10));
       RecordSet s1 = set(p1);
       RecordSet s2 = set(clips("c", "a"));
-      DJSet dj = TestSupport.Add<DJSet>(d => d.Sets = new BaseSet[] { s1, s2 });
+      DJSet dj = TestSupport.Add<DJSet>(d => d.Sets = new BaseSet[] { s1, null, s2 });
       int changes = 0;
       dj.OnRecordsChange += () => changes++;
 

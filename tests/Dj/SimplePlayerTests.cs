@@ -108,10 +108,14 @@ public class SimplePlayerTests
       SimplePlayer sp = player(false);
       Assert.Equal("a_one.mp3", sp.CurrentRecord.Name);
 
-      sp.Filter = new RecordFilter { Name = "c_three" };
+      sp.Filter = new RecordFilter { FilePath = "c_three" };
       EngineHost.Step();
 
       Assert.Equal("c_three.mp3", sp.CurrentRecord.Name);
       Assert.Single(sp.Records);
+
+      sp.Filter.FilePath = "b_two"; // changed in place, as in the inspector
+      EngineHost.Step();
+      Assert.Equal("b_two.mp3", sp.CurrentRecord.Name);
    }
 }

@@ -583,8 +583,7 @@ namespace Crosstales.DJ
                return Turntable.StereoPan;
             }
 
-            // The default here is 1, unlike the 0 that an AudioSource's centre pan uses.
-            return 1f;
+            return 0f;
          }
 
          set

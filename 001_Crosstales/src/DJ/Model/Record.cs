@@ -880,7 +880,7 @@ namespace Crosstales.DJ.Model
         /// <summary>Reads the file size.</summary>
         private void readFileSize()
         {
-            // The loaded flags are only updated inside this branch.
+            // isFileSizeLoaded is only set inside this branch; the re-entry guard is cleared after it.
             if (Clip == null && !string.IsNullOrEmpty(Url))
             {
                 try
@@ -913,9 +913,10 @@ namespace Crosstales.DJ.Model
                 // here.
                 parseInfo();
 
-                loadingFileSize = false;
                 isFileSizeLoaded = true;
             }
+
+            loadingFileSize = false;
         }
 
         private void loadTag()

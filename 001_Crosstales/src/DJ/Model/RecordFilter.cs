@@ -109,7 +109,8 @@ namespace Crosstales.DJ.Model
 
             // Calls Equals on this instance's strings, so a null field here throws. The
             // initializers keep the fields non-null by default.
-            return Name.Equals(p.Name) &&
+            return FilePath.Equals(p.FilePath) &&
+                Name.Equals(p.Name) &&
                 Title.Equals(p.Title) &&
                 Artist.Equals(p.Artist) &&
                 Album.Equals(p.Album) &&

@@ -26,11 +26,11 @@ namespace Crosstales.DJ.Provider
 
         /// <summary>
         /// Records are saved on destroy so the next run can load the processed list instead of
-        /// rebuilding it.
+        /// rebuilding it; not while a load is pending, as the list is not complete then.
         /// </summary>
         public virtual void OnDestroy()
         {
-            if (UseDatabase && !BaseHelper.isEditorMode)
+            if (UseDatabase && !BaseHelper.isEditorMode && !loading)
             {
                 SaveDB();
             }

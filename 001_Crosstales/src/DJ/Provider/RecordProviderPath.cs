@@ -185,6 +185,8 @@ namespace Crosstales.DJ.Provider
 
          base.OnDestroy();
 
+         watcher?.Dispose();
+
          // An external scan or worker thread still running would keep filling Records after the
          // component is gone, so both are stopped here.
          if (scanProcess != null && !scanProcess.HasExited)
@@ -390,6 +392,7 @@ namespace Crosstales.DJ.Provider
             {
                scanProcess.Start();
                scanProcess.BeginOutputReadLine();
+               scanProcess.BeginErrorReadLine();
             }
             catch (Exception ex)
             {
@@ -407,6 +410,9 @@ namespace Crosstales.DJ.Provider
                {
                   yield return null;
                }
+
+               // Waits until the last output lines have reached scanOutputHandler.
+               scanProcess.WaitForExit();
 
                if (scanProcess.ExitCode == 0)
                {
@@ -465,11 +471,14 @@ namespace Crosstales.DJ.Provider
             Debug.Log(arguments);
             
             bool doBreak = true;
+            System.Threading.Tasks.Task<string> errorOutput = null;
 
             try
             {
                scanProcess.Start();
                scanProcess.BeginOutputReadLine();
+               // stderr is read while find runs, so a full pipe cannot block it.
+               errorOutput = scanProcess.StandardError.ReadToEndAsync();
             }
             catch (Exception ex)
             {
@@ -501,7 +510,7 @@ namespace Crosstales.DJ.Provider
                   // exit code.
                   using (StreamReader streamReader = scanProcess.StandardError)
                   {
-                     errorMessage = "Could not scan the path: " + scanProcess.ExitCode + Environment.NewLine + streamReader.ReadToEnd();
+                     errorMessage = "Could not scan the path: " + scanProcess.ExitCode + Environment.NewLine + errorOutput.Result;
                      Debug.LogError(errorMessage);
                      onErrorProvider(errorMessage);
                   }
@@ -522,6 +531,7 @@ namespace Crosstales.DJ.Provider
       /// </summary>
       private void watch()
       {
+         watcher?.Dispose();
          watcher = new FileSystemWatcher();
          watcher.Path = Path;
          watcher.IncludeSubdirectories = true;
@@ -570,14 +580,15 @@ namespace Crosstales.DJ.Provider
       }
 
       /// <summary>
-      /// Runs on the process reader thread. Lines that are empty or do not name an existing file,
-      /// such as cmd status text, are dropped.
+      /// Runs on the process reader thread. A bare file name is taken in the scan's working
+      /// directory. Lines that are empty or do not name an existing file, such as cmd status text,
+      /// are dropped.
       /// </summary>
       private void scanOutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
       {
          if (!String.IsNullOrEmpty(outLine.Data))
          {
-            string line = outLine.Data.Trim();
+            string line = System.IO.Path.Combine(((Process)sendingProcess).StartInfo.WorkingDirectory, outLine.Data.Trim());
 
             if (File.Exists(line))
             {

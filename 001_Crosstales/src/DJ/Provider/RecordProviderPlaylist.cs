@@ -195,7 +195,8 @@ namespace Crosstales.DJ.Provider
 
       /// <summary>
       /// Only an #EXTM3U header is accepted. An #EXTINF line takes the next line as its path unless
-      /// that line is another #EXTINF, in which case the entry gets no path and is dropped.
+      /// that line is another #EXTINF, in which case the entry gets no path and is dropped, and that
+      /// line is read as the next entry.
       /// </summary>
       private void parseM3U(string text)
       {
@@ -225,16 +226,15 @@ namespace Crosstales.DJ.Provider
 
                      if (line.CTContains("#EXTINF"))
                      {
-                        // Splitting on every colon means a title that contains ':' is cut short at
-                        // the colon.
-                        string[] parts = line.Split(splitCharColon, StringSplitOptions.RemoveEmptyEntries);
+                        // Split at the first colon only, so a title may contain ':'.
+                        string[] parts = line.Split(splitCharColon, 2, StringSplitOptions.RemoveEmptyEntries);
 
                         if (parts.Length > 1)
                         {
                            // "#EXTINF:123,Song" becomes Length 123 and Title "Song". Commas after
-                           // the first also cut the title, and a line with no title leaves Length
+                           // the first stay in the title, and a line with no title leaves Length
                            // at 0.
-                           string[] info = parts[1].Split(splitCharComma, StringSplitOptions.RemoveEmptyEntries);
+                           string[] info = parts[1].Split(splitCharComma, 2, StringSplitOptions.RemoveEmptyEntries);
 
                            if (info.Length > 1)
                            {
@@ -251,6 +251,10 @@ namespace Crosstales.DJ.Provider
                            if (!line.CTContains("#EXTINF"))
                            {
                               entry.FilePath = line;
+                           }
+                           else
+                           {
+                              ii--;
                            }
                         }
 
@@ -362,9 +366,8 @@ namespace Crosstales.DJ.Provider
                   {
                      int fileLine = ii;
                      PLSEntry entry = new PLSEntry();
-                     // Splitting on every '=' drops anything after a second '=' in the path, such
-                     // as a URL query value.
-                     string[] fileParts = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
+                     // Split at the first '=' only, so a path keeps a URL query value.
+                     string[] fileParts = line.Split(splitCharEquals, 2, StringSplitOptions.RemoveEmptyEntries);
 
                      if (fileParts.Length > 1)
                      {
@@ -378,7 +381,7 @@ namespace Crosstales.DJ.Provider
 
                            if (line.CTContains("title"))
                            {
-                              string[] titleParts = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
+                              string[] titleParts = line.Split(splitCharEquals, 2, StringSplitOptions.RemoveEmptyEntries);
 
                               if (titleParts.Length > 1)
                               {
@@ -423,7 +426,7 @@ namespace Crosstales.DJ.Provider
 
                                     if (line.CTContains("title"))
                                     {
-                                       string[] titleParts = line.Split(splitCharEquals, StringSplitOptions.RemoveEmptyEntries);
+                                       string[] titleParts = line.Split(splitCharEquals, 2, StringSplitOptions.RemoveEmptyEntries);
 
                                        if (titleParts.Length > 1)
                                        {

@@ -59,8 +59,8 @@ namespace Crosstales.DJ.Set
             {
                 bool ready = false;
 
-                // Unlike the other loops, null entries are not skipped here.
-                foreach (BaseSet s in Sets)
+                // Null entries are skipped, as in the other loops.
+                foreach (BaseSet s in Sets.Where(rs => rs != null))
                 {
                     ready = s.isReady;
                     if (!ready)

@@ -59,8 +59,8 @@ namespace Crosstales.DJ.Set
             {
                 bool ready = false;
 
-                // Null providers are not skipped here, unlike in the other loops.
-                foreach (BaseRecordProvider rp in RecordProviders)
+                // Null providers are skipped, as in the other loops.
+                foreach (BaseRecordProvider rp in RecordProviders.Where(rp => rp != null))
                 {
                     ready = rp.isReady;
                     if (!ready)

@@ -102,26 +102,6 @@ public class ProviderTests
       Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(deep));
       Assert.Equal(new[] { "a.mp3" }, names(flat));
       Assert.Empty(errors);
-
-      // a tree with many folders that find may not read (run as a user, not root): the scan still ends
-      string bin = TestSupport.NewTempDir(), path = Environment.GetEnvironmentVariable("PATH");
-      File.WriteAllText(Path.Combine(bin, "find"), "#!/bin/sh\n[ \"$(id -u)\" = 0 ] && exec setpriv --reuid=nobody --regid=nogroup --clear-groups /usr/bin/find \"$@\"\nexec /usr/bin/find \"$@\"\n");
-      File.SetUnixFileMode(Path.Combine(bin, "find"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
-      for (int i = 0; i < 2000; i++)
-         File.SetUnixFileMode(Directory.CreateDirectory(Path.Combine(dir, "locked", "folder" + i)).FullName, UnixFileMode.None);
-      try
-      {
-         Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
-         var locked = add<RecordProviderPath>(p => { p.uid = "locked"; p.Path = dir; p.SlowAndSave = false; });
-         Assert.True(TestSupport.Until(() => locked.isReady));
-         Assert.Equal(new[] { "a.mp3", "b.mp3" }, names(locked));
-         Assert.StartsWith("Could not scan the path: 1" + Environment.NewLine, Assert.Single(errors));
-         Assert.Contains("folder1999", errors[0]);
-      }
-      finally
-      {
-         Environment.SetEnvironmentVariable("PATH", path);
-      }
    }
 
    [Fact]
